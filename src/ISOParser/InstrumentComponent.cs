@@ -1,0 +1,9 @@
+namespace ISOParser
+{
+    public class InstrumentComponent : NodeElement
+    {
+        public InstrumentComponent(Parser parser) : base(parser)
+        {
+        }
+    }
+}
