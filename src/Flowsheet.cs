@@ -59,7 +59,7 @@ namespace ISOParser
 
 				if (node.Name == "InstrumentComponent")
 				{
-					NodeElement element = new NodeElement(_parser);
+					NodeElement element = new InstrumentComponent(_parser);
 					_nodes.Add(element);
 					element.Load(node, outnode);
 					continue;

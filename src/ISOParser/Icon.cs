@@ -114,6 +114,7 @@ namespace ISOParser
         public void Regenerate(double scale)
         {
             _scale = scale;
+            _svgcode = null;
             GenXaml(_rootnode);
         }
 

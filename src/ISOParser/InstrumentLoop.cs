@@ -22,7 +22,7 @@ namespace ISOParser
                 {
                     SignalLine line = new SignalLine(_parser);
                     _signallines.Add(line);
-                    line.Load(oNode, outnode);
+                    line.Load(oNode, _treenode);
                 }
             }
         }
