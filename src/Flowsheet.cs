@@ -142,7 +142,7 @@ namespace ISOParser
 					typename == "PipeConnectorSymbol")
 			{
 				XmlNode parent = node.ParentNode;
-				if (parent.Name == "PlantModel")
+				if (parent.Name == "PlantModel" || parent == node.OwnerDocument.DocumentElement)
 				{
 					return "";
 				}

@@ -92,6 +92,16 @@ namespace ISOParser.Tests
         }
 
         [Fact]
+        public void ReportOfTopLevelInstrumentIsEmpty()
+        {
+            Parser parser = Loaded();
+            string code;
+
+            Assert.Equal("", Report(parser, parser.GenXml(), "XMP_40", out code));
+            Assert.Equal("", code);
+        }
+
+        [Fact]
         public void GenXamlFileWritesPageWithCanvasForEachDrawnElement()
         {
             Parser parser = Loaded();
