@@ -218,7 +218,7 @@ namespace ISOParser
 				{
 					string equipment = id.Substring(0, pos);
 					string nozzle = id.Substring(pos + 1);
-					node = root.SelectSingleNode("*[@TagName='" + equipment + "']");
+					node = root.SelectSingleNode("//*[@TagName='" + equipment + "']");
 					if (node != null)
 					{
 						XmlNode node2 = node.SelectSingleNode("Nozzle[@TagName='" + nozzle + "']");

@@ -79,6 +79,10 @@ namespace ISOParser
 
 		public void CheckDirection(double x, double y)
 		{
+			if (_points.Count == 0)
+			{
+				return;
+			}
 			int num = _points.Count - 1;
 			double dx1 = (_points[0].X - x);
 			double dy1 = (_points[0].Y - y);
@@ -274,7 +278,7 @@ namespace ISOParser
 			int iNodeCnt = oShapeNodes.Count;
 			double dLastCenterPointX = 0.0;
 			double dLastCenterPointY = 0.0;
-			for (int k = 0; k < iNodeCnt; k += 2)
+			for (int k = 0; k + 1 < iNodeCnt; k += 2)
 			{
 				XmlNode node0 = oShapeNodes[k];
 				XmlNode node1 = oShapeNodes[k + 1];

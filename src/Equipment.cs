@@ -74,6 +74,25 @@ namespace ISOParser
 			}
 		}
 
+		public Nozzle SearchNozzle(string equipname, string id)
+		{
+			if (TagName == equipname)
+			{
+				return SearchNozzle(id);
+			}
+
+			foreach (Equipment equipment in _equipments)
+			{
+				Nozzle nozzle = equipment.SearchNozzle(equipname, id);
+				if (nozzle != null)
+				{
+					return nozzle;
+				}
+			}
+
+			return null;
+		}
+
 		public Nozzle SearchNozzle(string id)
 		{
 			foreach (Nozzle nozzle in _nozzles)

@@ -144,7 +144,7 @@ namespace ISOParser
 				XmlNode parent = node.ParentNode;
 				if (parent.Name == "PlantModel" || parent == node.OwnerDocument.DocumentElement)
 				{
-					return "";
+					return Report(node, ID, "Equipment", out code);
 				}
 				string segid = parent.Attributes["ID"].Value;
 				PipingSegment segment = SearchPipingSegment(parent, segid);
@@ -357,11 +357,12 @@ namespace ISOParser
 						return element;
 					}
 				}
-				else
+				else if (element is Equipment)
 				{
-					if ((element.TagName == equipname) && (element is Equipment))
+					Nozzle nozzle = ((Equipment)element).SearchNozzle(equipname, nozzleid);
+					if (nozzle != null)
 					{
-						return ((Equipment)element).SearchNozzle(nozzleid);
+						return nozzle;
 					}
 				}
 			}

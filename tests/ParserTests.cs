@@ -92,13 +92,13 @@ namespace ISOParser.Tests
         }
 
         [Fact]
-        public void ReportOfTopLevelInstrumentIsEmpty()
+        public void ReportOfTopLevelInstrumentIsTheLoadedOne()
         {
             Parser parser = Loaded();
             string code;
 
-            Assert.Equal("", Report(parser, parser.GenXml(), "XMP_40", out code));
-            Assert.Equal("", code);
+            Assert.Equal("type : ProcessInstrument\r\nclass : FlowIndicator\r\nid : \r\nposition : 200 350\r\n", Report(parser, parser.GenXml(), "XMP_40", out code));
+            Assert.Contains("<Ellipse", code);
         }
 
         [Fact]

@@ -75,10 +75,57 @@ namespace ISOParser.Tests
                 + "<Shape><Coordinate X=\"40\" Y=\"49\"/><Coordinate X=\"45\" Y=\"60\"/></Shape>"
                 + "<Shape><Coordinate X=\"39\" Y=\"50\"/><Coordinate X=\"39\" Y=\"80\"/></Shape>"
                 + "<Shape><Coordinate X=\"41\" Y=\"50\"/><Coordinate X=\"41\" Y=\"80\"/></Shape>"
-                + "</Component></PipingNetworkSegment></PipingNetworkSystem>");
+                + "</Component></PipingNetworkSegment>"
+                + "<PipingNetworkSegment ID=\"XMP_4\"><Connection ToID=\"XMP_6\"/><Component ID=\"XMP_5\" ComponentClass=\"CenterLine\">"
+                + "<Shape><Coordinate X=\"10\" Y=\"9\"/><Coordinate X=\"40\" Y=\"9\"/></Shape>"
+                + "<Shape><Coordinate X=\"10\" Y=\"11\"/><Coordinate X=\"40\" Y=\"11\"/></Shape>"
+                + "<Shape><Coordinate X=\"50\" Y=\"9\"/><Coordinate X=\"80\" Y=\"9\"/></Shape>"
+                + "</Component><Component ID=\"XMP_7\" ComponentClass=\"CenterLine\">"
+                + "<Shape><Coordinate X=\"50\" Y=\"9\"/><Coordinate X=\"80\" Y=\"9\"/></Shape>"
+                + "</Component><PipingComponent ID=\"XMP_6\"><Position><Location X=\"90\" Y=\"10\"/></Position></PipingComponent>"
+                + "</PipingNetworkSegment></PipingNetworkSystem>");
 
             // the short and the slanted shapes are dropped, and the point the pairs share is written once
             Assert.Equal("10,50 40,50 40,20 ", sheet.SelectSingleNode("//CenterLine/@Points").Value);
+            // a shape left without a partner is dropped
+            Assert.Equal(new[] { "10,90 40,90 ", "" },
+                sheet.SelectNodes("//PipingSegment[@ID='XMP_4']/CenterLine/@Points").Cast<XmlNode>().Select(a => a.Value).ToArray());
+        }
+
+        [Fact]
+        public void IconNumbersReadAlikeInAnyCultureAndEllipseArcsStayUnrotated()
+        {
+            string body = "<Equipment ID=\"XMP_1\"><Extent><Min X=\"-2.5\" Y=\"-2.5\"/><Max X=\"2.5\" Y=\"2.5\"/></Extent>"
+                + "<Line><Coordinate X=\"0.5\" Y=\"0\"/><Coordinate X=\"1.5\" Y=\"0\"/></Line>"
+                + "<PolyLine NumPoints=\"2\"><Coordinate X=\"0.5\" Y=\"1\"/><Coordinate X=\"1.5\" Y=\"1\"/></PolyLine>"
+                + "<Circle Radius=\"1.5\"><Position><Location X=\"0.5\" Y=\"0.5\"/></Position></Circle>"
+                + "<Ellipse PrimaryAxis=\"2.5\" SecondaryAxis=\"1.5\"><Position><Location X=\"0\" Y=\"0\"/><Reference X=\"1\" Y=\"0\"/></Position></Ellipse>"
+                + "<TrimmedCurve StartAngle=\"0\" EndAngle=\"90.5\"><Ellipse PrimaryAxis=\"2\" SecondaryAxis=\"1\"><Position><Location X=\"0\" Y=\"0\"/><Reference X=\"1\" Y=\"0\"/></Position></Ellipse></TrimmedCurve>"
+                + "</Equipment>";
+            string invariant = Sheet(body).SelectSingleNode("//Icon").OuterXml;
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(invariant, Sheet(body).SelectSingleNode("//Icon").OuterXml);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Contains("MinX=\"-2.5\"", invariant);
+            // the arc is drawn on the unrotated ellipse
+            Assert.Contains(" A 2,1 0 0 0 ", invariant);
+        }
+
+        [Fact]
+        public void NozzleOfNestedEquipmentIsConnected()
+        {
+            XmlDocument sheet = Sheet(
+                "<Equipment ID=\"XMP_1\" TagName=\"V-1\"><Equipment ID=\"XMP_2\" TagName=\"A-1\"><Nozzle ID=\"XMP_3\" TagName=\"N1\"/></Equipment></Equipment>"
+                + "<SignalLine ID=\"XMP_4\"><Connection FromID=\"A-1-N1\"/></SignalLine>");
+
+            Assert.Equal("XMP_4", sheet.SelectSingleNode("//Nozzle[@ID='XMP_3']/Outlet/@name").Value);
         }
 
         [Fact]
@@ -91,7 +138,8 @@ namespace ISOParser.Tests
                 + "<Path Stroke=\"Black\" Data=\"M 0,0 A 5,5 90 0 0 5,5 \"><!-- c --></Path><TextBlock Text=\"x\"/>"
                 + "<Polygon Points=\"0,0 10,0 10,20 0,20 \"/>"
                 + "<Polygon Points=\"0,0 0,5 20,5 20,0 0,0\"><Polygon.Fill><LinearGradientBrush StartPoint=\"0.5,0\" EndPoint=\"0.5,1\"/></Polygon.Fill></Polygon>"
-                + "<Polygon Points=\"0,0 30,0 15,5 \"><Polygon.Fill><LinearGradientBrush StartPoint=\"0,0.5\" EndPoint=\"1,0.5\"/></Polygon.Fill></Polygon></root>");
+                + "<Polygon Points=\"0,0 30,0 15,5 \"><Polygon.Fill><LinearGradientBrush StartPoint=\"0,0.5\" EndPoint=\"1,0.5\"/></Polygon.Fill></Polygon>"
+                + "<Polygon Points=\"0,0 30,0 15,5 \"><Polygon.Fill><LinearGradientBrush EndPoint=\"0,1\"/></Polygon.Fill></Polygon></root>");
 
             string svg = SVGConverter.ConvElements("", doc.DocumentElement);
             XmlDocument result = new XmlDocument();
@@ -106,7 +154,8 @@ namespace ISOParser.Tests
                 + "<path d=\"M 0,0 A 5,5 90 0 0 5,5\" stroke=\"Black\" fill=\"none\"/>"
                 + "<rect x=\"0\" y=\"0\" width=\"10\" height=\"20\" fill=\"url(#linearx)\"/>"
                 + "<rect x=\"0\" y=\"0\" width=\"20\" height=\"5\" fill=\"url(#lineary)\"/>"
-                + "<polygon points=\"0,0 30,0 15,5\" fill=\"url(#linearx)\"/>", svg);
+                + "<polygon points=\"0,0 30,0 15,5\" fill=\"url(#linearx)\"/>"
+                + "<polygon points=\"0,0 30,0 15,5\" fill=\"url(#lineary)\"/>", svg);
         }
     }
 }

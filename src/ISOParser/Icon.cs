@@ -383,12 +383,12 @@ namespace ISOParser
                 switch (node.Name)
                 {
                     case "Min":
-                        _MinX = double.Parse(node.Attributes["X"].Value);
-                        _MinY = double.Parse(node.Attributes["Y"].Value);
+                        _MinX = double.Parse(node.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat);
+                        _MinY = double.Parse(node.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat);
                         break;
                     case "Max":
-                        _MaxX = double.Parse(node.Attributes["X"].Value);
-                        _MaxY = double.Parse(node.Attributes["Y"].Value);
+                        _MaxX = double.Parse(node.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat);
+                        _MaxY = double.Parse(node.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat);
                         break;
                 }
             }
@@ -418,8 +418,8 @@ namespace ISOParser
             {
                 if ("Coordinate" == oNode.Name)
                 {
-                    dX[n] = ConvCoordX(double.Parse(oNode.Attributes["X"].Value));
-                    dY[n] = -ConvCoordY(double.Parse(oNode.Attributes["Y"].Value));
+                    dX[n] = ConvCoordX(double.Parse(oNode.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat));
+                    dY[n] = -ConvCoordY(double.Parse(oNode.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat));
                     n++;
                 }
                 else if (oNode.Name == "Presentation")
@@ -450,8 +450,8 @@ namespace ISOParser
             {
                 if (oNode.Name == "Coordinate")
                 {
-                    dX[i] = ConvCoordX(double.Parse(oNode.Attributes["X"].Value));
-                    dY[i] = -ConvCoordY(double.Parse(oNode.Attributes["Y"].Value));
+                    dX[i] = ConvCoordX(double.Parse(oNode.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat));
+                    dY[i] = -ConvCoordY(double.Parse(oNode.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat));
                     i++;
                 }
             }
@@ -510,8 +510,8 @@ namespace ISOParser
         private string CurveGen(XmlNode oRoot)
         {
             string xamlcode = "";
-            double dStartAngle = double.Parse(oRoot.Attributes["StartAngle"].Value);   // degree
-            double dEndAngle = double.Parse(oRoot.Attributes["EndAngle"].Value);     // degree
+            double dStartAngle = double.Parse(oRoot.Attributes["StartAngle"].Value, CultureInfo.InvariantCulture.NumberFormat);   // degree
+            double dEndAngle = double.Parse(oRoot.Attributes["EndAngle"].Value, CultureInfo.InvariantCulture.NumberFormat);     // degree
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
                 if (oNode.Name == "Circle")
@@ -528,11 +528,11 @@ namespace ISOParser
             string xamlcode = "";
             double dPrimary, dSecondary;
             if (type == 0)
-                dSecondary = dPrimary = ConvCoord(double.Parse(oRoot.Attributes["Radius"].Value));
+                dSecondary = dPrimary = ConvCoord(double.Parse(oRoot.Attributes["Radius"].Value, CultureInfo.InvariantCulture.NumberFormat));
             else
             {
-                dPrimary = ConvCoord(double.Parse(oRoot.Attributes["PrimaryAxis"].Value));
-                dSecondary = ConvCoord(double.Parse(oRoot.Attributes["SecondaryAxis"].Value));
+                dPrimary = ConvCoord(double.Parse(oRoot.Attributes["PrimaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
+                dSecondary = ConvCoord(double.Parse(oRoot.Attributes["SecondaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
             }
             double dAbsX = 0.0f, dAbsY = 0.0f;
             double dRefX = 0.0f, dRefY = 0.0f;
@@ -597,7 +597,7 @@ namespace ISOParser
                 xamlcode += "Stroke=\"Black\" ";
             xamlcode += "Data=\"M " + xStart.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," + yStart.ToString(CultureInfo.InvariantCulture.NumberFormat)
                 + " A " + dPrimary.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," + dSecondary.ToString(CultureInfo.InvariantCulture.NumberFormat)
-                + " " + dAngle.ToString(CultureInfo.InvariantCulture.NumberFormat) + " " + largearc.ToString(CultureInfo.InvariantCulture.NumberFormat) + " " + sweep.ToString()
+                + " 0 " + largearc.ToString(CultureInfo.InvariantCulture.NumberFormat) + " " + sweep.ToString()
                 + " " + xEnd.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," + yEnd.ToString(CultureInfo.InvariantCulture.NumberFormat) + " \" >\r\n";
             if (!_nofill)
             {
@@ -623,7 +623,7 @@ namespace ISOParser
         {
             string xamlcode = "";
             bool isnofill = (oRoot.Attributes["NoFill"] != null) | _nofill;
-            double dR = ConvCoord(double.Parse(oRoot.Attributes["Radius"].Value));
+            double dR = ConvCoord(double.Parse(oRoot.Attributes["Radius"].Value, CultureInfo.InvariantCulture.NumberFormat));
             double dD = dR * 2;
             double dX = 0.0f, dY = 0.0f;
             foreach (XmlNode oNode in oRoot.ChildNodes)
@@ -666,8 +666,8 @@ namespace ISOParser
         private string EllipseGen(XmlNode oRoot)
         {
             string xamlcode = "";
-            double dXradius = ConvCoord(double.Parse(oRoot.Attributes["PrimaryAxis"].Value));
-            double dYradius = ConvCoord(double.Parse(oRoot.Attributes["SecondaryAxis"].Value));
+            double dXradius = ConvCoord(double.Parse(oRoot.Attributes["PrimaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
+            double dYradius = ConvCoord(double.Parse(oRoot.Attributes["SecondaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
             double dXdiameter = dXradius * 2;
             double dYdiameter = dYradius * 2;
             double dX = 0.0f, dY = 0.0f;
@@ -715,8 +715,8 @@ namespace ISOParser
                 value = oRoot.Attributes["String"].Value;
             string sJustification = oRoot.Attributes["Justification"].Value;
             int iTextAngle = int.Parse(oRoot.Attributes["TextAngle"].Value);
-            double dWidth = ConvCoord(double.Parse(oRoot.Attributes["Width"].Value)) * 2;
-            double dHeight = ConvCoord(double.Parse(oRoot.Attributes["Height"].Value)) * 2;
+            double dWidth = ConvCoord(double.Parse(oRoot.Attributes["Width"].Value, CultureInfo.InvariantCulture.NumberFormat)) * 2;
+            double dHeight = ConvCoord(double.Parse(oRoot.Attributes["Height"].Value, CultureInfo.InvariantCulture.NumberFormat)) * 2;
             double dAbsX, dAbsY;
             dAbsX = 0.0f;
             dAbsY = 0.0f;
@@ -781,8 +781,8 @@ namespace ISOParser
             {
                 if (oNode.Name == "Location")
                 {
-                    dX = ConvCoordX(double.Parse(oNode.Attributes["X"].Value));
-                    dY = -ConvCoordY(double.Parse(oNode.Attributes["Y"].Value));
+                    dX = ConvCoordX(double.Parse(oNode.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat));
+                    dY = -ConvCoordY(double.Parse(oNode.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat));
                 }
             }
         }
@@ -797,8 +797,8 @@ namespace ISOParser
             {
                 if (oNode.Name == "Reference")
                 {
-                    refX = double.Parse(oNode.Attributes["X"].Value);
-                    refY = double.Parse(oNode.Attributes["Y"].Value);
+                    refX = double.Parse(oNode.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat);
+                    refY = double.Parse(oNode.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat);
                 }
             }
         }

@@ -68,8 +68,8 @@ namespace pfsicon
             XmlNode brush = node.SelectSingleNode("Polygon.Fill/LinearGradientBrush");
             if (brush != null)
             {
-                List<double> start = Numbers(GetAttribute(brush, "StartPoint"));
-                List<double> end = Numbers(GetAttribute(brush, "EndPoint"));
+                List<double> start = Numbers(brush.Attributes["StartPoint"] == null ? "0,0" : GetAttribute(brush, "StartPoint"));
+                List<double> end = Numbers(brush.Attributes["EndPoint"] == null ? "1,1" : GetAttribute(brush, "EndPoint"));
                 acrossx = Math.Abs(end[0] - start[0]) > Math.Abs(end[1] - start[1]);
             }
             string paint = Paint(node, acrossx ? "linearx" : "lineary", gradients);
