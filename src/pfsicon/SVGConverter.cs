@@ -68,8 +68,8 @@ namespace pfsicon
             XmlNode brush = node.SelectSingleNode("Polygon.Fill/LinearGradientBrush");
             if (brush != null)
             {
-                List<double> start = Numbers(brush.Attributes["StartPoint"] == null ? "0,0" : GetAttribute(brush, "StartPoint"));
-                List<double> end = Numbers(brush.Attributes["EndPoint"] == null ? "1,1" : GetAttribute(brush, "EndPoint"));
+                List<double> start = Numbers(GetAttribute(brush, "StartPoint", "0,0"));
+                List<double> end = Numbers(GetAttribute(brush, "EndPoint", "1,1"));
                 acrossx = Math.Abs(end[0] - start[0]) > Math.Abs(end[1] - start[1]);
             }
             string paint = Paint(node, acrossx ? "linearx" : "lineary", gradients);
@@ -139,9 +139,9 @@ namespace pfsicon
             return defs + "</defs>";
         }
 
-        private static string GetAttribute(XmlNode node, string name)
+        private static string GetAttribute(XmlNode node, string name, string fallback = "")
         {
-            return node.Attributes[name] == null ? "" : node.Attributes[name].Value;
+            return node.Attributes[name] == null ? fallback : node.Attributes[name].Value;
         }
 
         private static double Number(XmlNode node, string name)
