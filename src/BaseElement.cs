@@ -34,16 +34,16 @@ namespace ISOParser
 		public virtual void Load(XmlNode oRoot, XmlNode outnode)
 		{
 			_xmlnode = oRoot;
-			_ID = oRoot.Attributes["ID"].Value.ToString();
+			_ID = oRoot.Attributes["ID"].Value;
 			_tagName = "";
 			if (oRoot.Attributes["TagName"] != null)
 			{
-				_tagName = oRoot.Attributes["TagName"].Value.ToString();
+				_tagName = oRoot.Attributes["TagName"].Value;
 			}
 			_componentclass = "";
 			if (oRoot.Attributes["ComponentClass"] != null)
 			{
-				_componentclass = oRoot.Attributes["ComponentClass"].Value.ToString();
+				_componentclass = oRoot.Attributes["ComponentClass"].Value;
 			}
 			_typename = oRoot.Name;
 

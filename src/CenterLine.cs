@@ -338,8 +338,8 @@ namespace ISOParser
 		/// <param name="dY">Output Y value</param>
 		private void GetCoordinate(XmlNode oNode, out double dX, out double dY)
 		{
-			dX = double.Parse(oNode.Attributes["X"].Value.ToString(CultureInfo.InvariantCulture.NumberFormat), CultureInfo.InvariantCulture.NumberFormat);
-			dY = double.Parse(oNode.Attributes["Y"].Value.ToString(CultureInfo.InvariantCulture.NumberFormat), CultureInfo.InvariantCulture.NumberFormat);
+			dX = double.Parse(oNode.Attributes["X"].Value, CultureInfo.InvariantCulture.NumberFormat);
+			dY = double.Parse(oNode.Attributes["Y"].Value, CultureInfo.InvariantCulture.NumberFormat);
 		}
 	}
 }
