@@ -87,7 +87,7 @@ namespace ISOParser
             internal double x;
             internal double y;
         }
-        private double _scale = 1f;
+        private double _scale = 1.0;
 
         public Icon(double bx, double by, Parser parser) : base(parser)
         {
@@ -306,7 +306,7 @@ namespace ISOParser
         public void GenXaml(StreamWriter sw, double bx, double by, double angle, Parser parser)
         {
             double dX, dY;
-            if (_bx == 0f)
+            if (_bx == 0.0)
                 parser.ConvCoord(bx, by, out dX, out dY);
             else
                 parser.ConvCoord(_bx, _by, out dX, out dY);
@@ -328,7 +328,7 @@ namespace ISOParser
         {
             XmlElement icon = AddElement("Icon", root);
             XmlElement range = AddElement("Range", icon);
-            if (_bx == 0f && _by == 0)
+            if (_bx == 0.0 && _by == 0.0)
             {
                 AddAttribute(range, "MinX", _MinX.ToString(CultureInfo.InvariantCulture.NumberFormat));
                 AddAttribute(range, "MinY", _MinY.ToString(CultureInfo.InvariantCulture.NumberFormat));
@@ -354,7 +354,7 @@ namespace ISOParser
                 string options = "";
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml("<root>" + _xamlcode + "</root>");
-                string svgcode = pfsicon.SVGConverter.ConvElements(options, doc.DocumentElement);
+                string svgcode = SVGConverter.ConvElements(options, doc.DocumentElement);
                 _svgcode = svgcode;
                 if (analytics)
                 {
@@ -534,8 +534,8 @@ namespace ISOParser
                 dPrimary = ConvCoord(double.Parse(oRoot.Attributes["PrimaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
                 dSecondary = ConvCoord(double.Parse(oRoot.Attributes["SecondaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
             }
-            double dAbsX = 0.0f, dAbsY = 0.0f;
-            double dRefX = 0.0f, dRefY = 0.0f;
+            double dAbsX = 0.0, dAbsY = 0.0;
+            double dRefX = 0.0, dRefY = 0.0;
             double dAngleOffset;
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
@@ -625,7 +625,7 @@ namespace ISOParser
             bool isnofill = (oRoot.Attributes["NoFill"] != null) | _nofill;
             double dR = ConvCoord(double.Parse(oRoot.Attributes["Radius"].Value, CultureInfo.InvariantCulture.NumberFormat));
             double dD = dR * 2;
-            double dX = 0.0f, dY = 0.0f;
+            double dX = 0.0, dY = 0.0;
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
                 if (oNode.Name == "Position")
@@ -670,7 +670,7 @@ namespace ISOParser
             double dYradius = ConvCoord(double.Parse(oRoot.Attributes["SecondaryAxis"].Value, CultureInfo.InvariantCulture.NumberFormat));
             double dXdiameter = dXradius * 2;
             double dYdiameter = dYradius * 2;
-            double dX = 0.0f, dY = 0.0f;
+            double dX = 0.0, dY = 0.0;
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
                 if (oNode.Name == "Position")
@@ -718,8 +718,8 @@ namespace ISOParser
             double dWidth = ConvCoord(double.Parse(oRoot.Attributes["Width"].Value, CultureInfo.InvariantCulture.NumberFormat)) * 2;
             double dHeight = ConvCoord(double.Parse(oRoot.Attributes["Height"].Value, CultureInfo.InvariantCulture.NumberFormat)) * 2;
             double dAbsX, dAbsY;
-            dAbsX = 0.0f;
-            dAbsY = 0.0f;
+            dAbsX = 0.0;
+            dAbsY = 0.0;
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
                 if (oNode.Name == "Position")
@@ -776,7 +776,7 @@ namespace ISOParser
         /// </summary>
         private void GetPosition(XmlNode oRoot, out double dX, out double dY)
         {
-            dX = dY = 0.0f;
+            dX = dY = 0.0;
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
                 if (oNode.Name == "Location")
@@ -792,7 +792,7 @@ namespace ISOParser
         /// </summary>
         private void GetReference(XmlNode oRoot, out double refX, out double refY)
         {
-            refX = refY = 0.0f;
+            refX = refY = 0.0;
             foreach (XmlNode oNode in oRoot.ChildNodes)
             {
                 if (oNode.Name == "Reference")
