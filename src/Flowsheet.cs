@@ -185,9 +185,9 @@ namespace ISOParser
 
 		PipingSegment SearchPipingSegment(XmlNode node, string ID)
 		{
-			string cleanid = node.ParentNode.Attributes["ID"].Value;
+			string systemid = node.ParentNode.Attributes["ID"].Value;
 
-			PipingSystem system = SearchPipingSystem(cleanid);
+			PipingSystem system = SearchPipingSystem(systemid);
 			if (system != null)
 			{
 				return system.SearchSegment(ID);

@@ -162,16 +162,16 @@ namespace ISOParser
             }
             if (root.Name == "Equipment" && _lines.Count > 2)
             {
-                string plygon = ConvLinesToPolygon();
-                if (!string.IsNullOrEmpty(plygon))
-                    xamlcode = plygon + xamlcode;
+                string polygon = ConvLinesToPolygon();
+                if (!string.IsNullOrEmpty(polygon))
+                    xamlcode = polygon + xamlcode;
             }
             _xamlcode = xamlcode;
         }
 
         private string ConvLinesToPolygon()
         {
-            string plygon = "";
+            string polygon = "";
             int count = _lines.Count;
             for (int index = 0; index < count; index++)
             {
@@ -277,14 +277,14 @@ namespace ISOParser
             if (ptlist.Count > 2 && Math.Abs(ptlist[0].x - chkpt.x) < 0.01 && Math.Abs(ptlist[0].y - chkpt.y) < 0.01)
             {
                 count = ptlist.Count;
-                plygon = "<Polygon Points=\"";
+                polygon = "<Polygon Points=\"";
                 for (int index = 0; index < count - 1; index++)
                 {
-                    plygon += ptlist[index].x.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," + ptlist[index].y.ToString(CultureInfo.InvariantCulture.NumberFormat) + " ";
+                    polygon += ptlist[index].x.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," + ptlist[index].y.ToString(CultureInfo.InvariantCulture.NumberFormat) + " ";
                 }
-                plygon += "\"/>\r\n";
+                polygon += "\"/>\r\n";
             }
-            return plygon;
+            return polygon;
         }
 
         public string GenStandAloneXaml(Parser parser)
